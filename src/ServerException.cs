@@ -1,0 +1,44 @@
+/*
+ * Defines COM exceptions for a missing Server, UserName, Password or Symbol value. Each is a
+ * COMException with its own fixed message and its own fixed HRESULT, so a COM caller can tell them
+ * apart by the error code alone, without parsing the text.
+ */
+using System.Runtime.InteropServices;
+
+namespace DDFPBridge
+{
+    public class ServerIsNullOrEmptyException : COMException
+    {
+        public ServerIsNullOrEmptyException()
+            : base("Server property is null or empty", unchecked((int)0x8000FFFE))
+        {
+
+        }
+    }
+
+    public class UserNameIsNullOrEmptyException : COMException
+    {
+        public UserNameIsNullOrEmptyException()
+            : base("UserName property is null or empty", unchecked((int)0x8000FFFD))
+        {
+        }
+    }
+
+    public class PasswordIsNullOrEmptyException : COMException
+    {
+        public PasswordIsNullOrEmptyException()
+            : base("Password property is null or empty", unchecked((int)0x8000FFFC))
+        {
+        }
+    }
+
+    public class SymbolIsNullOrEmptyException : COMException
+    {
+        public SymbolIsNullOrEmptyException()
+            : base("Symbol property is null or empty", unchecked((int)0x8000FFFB))
+        {
+        }
+
+    
+    }
+}
