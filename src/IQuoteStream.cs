@@ -52,7 +52,7 @@ namespace DDFPBridge
         private void OnStatusChange(object sender, ddfplus.Net.StatusChangeEventArgs e)
         {            
             foreach (IQuoteStreamEvents listener in listeners)
-                listener.StatusChange(this, e.NewStatus, e.PreviousStatus);            
+                listener.StatusChange(this, (STATUS)e.NewStatus, (STATUS)e.PreviousStatus);            
         }
 
 

@@ -38,7 +38,7 @@ namespace DDFPBridge
         private void OnError(object sender, Client.ErrorEventArgs e)
         {
             foreach (IQuoteStreamConnectionEvents listener in listeners)
-                listener.Error(this, e.Error, e.Description);
+                listener.Error(this, (DDFPERROR)e.Error, e.Description);
         }
 
         private void OnNewBookQuote(object sender, Client.NewBookQuoteEventArgs e)

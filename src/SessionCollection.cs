@@ -24,7 +24,7 @@ namespace DDFPBridge
         /// </summary>
         public ISession GetSession(SESSIONS session)
         {
-            return new Session(sessionCollection[session]);
+            return new Session(sessionCollection[(ddfplus.SESSIONS)session]);
         }
 
         public ISession GetSession(string session)
