@@ -4,6 +4,8 @@
  *   history SYMBOL PERIOD [--server URL] [--user U] [--password P] [--start yyyy-MM-ddTHH:mm]
  *           [--end ...] [--count N] [--order ASC|DESC] [--format CSV|XML] [--interval N]
  *           [--sessions GR] [--formt] [--checktimestamp] [--skip N]
+ *   stream SYMBOLS [--server HOST] [--port N] [--user U] [--password P] [--exchanges C,Q]
+ *          [--filter Raw] [--seconds N]
  */
 using System;
 using System.Collections.Generic;
@@ -11,6 +13,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using DDFPBridge;
 
 static class Program
@@ -23,7 +26,9 @@ static class Program
             options[args[i].TrimStart('-')] = i + 1 < args.Length && !args[i + 1].StartsWith("--") ? args[++i] : "true";
         if (args.Length >= 3 && args[0] == "history")
             return History(args[1], Enum.Parse<PERIOD>(args[2], true));
-        Console.WriteLine("usage: history SYMBOL PERIOD [--option value ...]");
+        if (args.Length >= 2 && args[0] == "stream")
+            return Stream(args[1]);
+        Console.WriteLine("usage: history SYMBOL PERIOD [--option value ...] | stream SYMBOLS [--option value ...]");
         return 2;
     }
 
@@ -96,6 +101,67 @@ static class Program
         return 0;
     }
 
+    static int Stream(string symbols)
+    {
+        QuoteStream settings = new QuoteStream();
+        settings.Server = Option("server", "localhost");
+        settings.Port = ushort.Parse(Option("port", "7110"));
+        settings.UserName = Option("user", "demo");
+        settings.Password = Option("password", "demo");
+        settings.Mode = CONNECTIONMODE.TCPClient;
+        settings.DataTimeout = 30;
+
+        QuoteStream stream = new QuoteStream();
+        Console.WriteLine("settings read on another QuoteStream: " + Describe(stream));
+        Printer printer = new Printer();
+        stream.Subscribe(printer);
+        IQuoteStreamConnection connection = stream.Open();
+        connection.Subscribe(printer);
+        connection.Filter = Enum.Parse<FILTER>(Option("filter", "Filtered"), true);
+        if (options.ContainsKey("exchanges"))
+            connection.Exchanges = options["exchanges"];
+        connection.Symbols = symbols;
+        Thread.Sleep(int.Parse(Option("seconds", "3")) * 1000);
+
+        foreach (string symbol in symbols.Split(','))
+        {
+            IQuote quote = stream.GetQuote(symbol);
+            Print("GetQuote(" + symbol + ")", () =>
+            {
+                Console.WriteLine(Describe(quote));
+                ISession combined = quote.Sessions.GetSession(SESSIONS.Combined);
+                Console.WriteLine("  session Combined by key: {0}; High flag '{1}'", Describe(combined), combined.GetSessionFlag(SESSIONFLAGS.High));
+                foreach (string name in quote.Sessions.Names)
+                    Console.WriteLine("  session {0} by name: {1}", name, Describe(quote.Sessions.GetSession(name)));
+            });
+            Print("GetBookQuote(" + symbol + ")", () => Console.WriteLine(Describe(connection.GetBookQuote(symbol))));
+            ICumulativeVolume volume = stream.GetCumulativeVolume(symbol);
+            Print("GetCumulativeVolume(" + symbol + ")", () =>
+                Console.WriteLine("{0}\n  {1}", Describe(volume), string.Join(" ", volume.Keys.Zip(volume.Values, (k, v) => k + ":" + v))));
+        }
+
+        stream.ClearCache();
+        Print("after ClearCache, GetQuote", () => Console.WriteLine(stream.GetQuote(symbols.Split(',')[0]).Symbol));
+        stream.Close();
+        return 0;
+    }
+
+    /// <summary>
+    /// The wrappers of a symbol that is not cached throw NullReferenceException when read.
+    /// </summary>
+    static void Print(string label, Action print)
+    {
+        Console.Write(label + ": ");
+        try
+        {
+            print();
+        }
+        catch (NullReferenceException)
+        {
+            Console.WriteLine("nothing cached");
+        }
+    }
+
     /// <summary>
     /// Every readable property, with timestamps as dates, arrays as lists and message bytes as text.
     /// </summary>
@@ -114,5 +180,48 @@ static class Program
             return Convert.ToString(value, CultureInfo.InvariantCulture);
         return string.Join(" ", value.GetType().GetProperties().Where(p => p.GetIndexParameters().Length == 0)
             .Select(p => p.Name + "=" + Describe(p.GetValue(value, BindingFlags.DoNotWrapExceptions, null, null, null))));
+    }
+
+    class Printer : IQuoteStreamEvents, IQuoteStreamConnectionEvents
+    {
+        public void StatusChange(IQuoteStream quotestream, STATUS newstatus, STATUS previousstatus)
+        {
+            Console.WriteLine("StatusChange: {0} -> {1}", previousstatus, newstatus);
+        }
+
+        public void Error(IQuoteStreamConnection connection, DDFPERROR error, string description)
+        {
+            Console.WriteLine("Error: {0}: {1}", error, description);
+        }
+
+        public void NewBookQuote(IQuoteStreamConnection connection, IBookQuote bookquote)
+        {
+            Console.WriteLine("NewBookQuote: " + Describe(bookquote));
+        }
+
+        public void NewMessage(IQuoteStreamConnection connection, SYSTEMTIME timestamp, byte[] message)
+        {
+            Console.WriteLine("NewMessage at {0}: {1}", Describe(timestamp), Describe(message));
+        }
+
+        public void NewOHLCQuote(IQuoteStreamConnection connection, OHLCQuote ohlcQuote)
+        {
+            Console.WriteLine("NewOHLCQuote: " + Describe(ohlcQuote));
+        }
+
+        public void NewQuote(IQuoteStreamConnection connection, IQuote quote)
+        {
+            Console.WriteLine("NewQuote: " + Describe(quote));
+        }
+
+        public void NewTimestamp(IQuoteStreamConnection connection, SYSTEMTIME timestamp)
+        {
+            Console.WriteLine("NewTimestamp: " + Describe(timestamp));
+        }
+
+        public void SymbolsChanged(IQuoteStreamConnection connection)
+        {
+            Console.WriteLine("SymbolsChanged: Symbols={0} Exchanges={1} Filter={2}", connection.Symbols, connection.Exchanges, connection.Filter);
+        }
     }
 }

@@ -22,9 +22,12 @@ namespace DDFPBridge.Tests
             HistoricalUrl = string.Format("http://localhost:{0}/historical/", port);
             historical = new HistoricalServer(Data, port);
             historical.Start();
+            Feed = new FeedServer(Data, 0);
+            Feed.Start();
         }
 
         public string HistoricalUrl { get; private set; }
+        public FeedServer Feed { get; private set; }
 
         /// <summary>A loopback port that nothing listens on.</summary>
         public static int FreePort()
@@ -39,6 +42,7 @@ namespace DDFPBridge.Tests
         public void Dispose()
         {
             historical.Stop();
+            Feed.Stop();
         }
     }
 }
