@@ -298,9 +298,12 @@ namespace ddfplus.Historical.Client
         public int Size { get; private set; }
     }
 
-    internal class MinuteRecord : Record, IMinute
+    /// <summary>
+    /// The prices and volume of a minute or end-of-day bar.
+    /// </summary>
+    internal abstract class BarRecord : Record
     {
-        public MinuteRecord(Dictionary<string, string> fields) : base(fields)
+        protected BarRecord(Dictionary<string, string> fields) : base(fields)
         {
             Open = ReadFloat(fields, "open");
             High = ReadFloat(fields, "high");
@@ -314,6 +317,13 @@ namespace ddfplus.Historical.Client
         public float Low { get; private set; }
         public float Close { get; private set; }
         public int Volume { get; private set; }
+    }
+
+    internal class MinuteRecord : BarRecord, IMinute
+    {
+        public MinuteRecord(Dictionary<string, string> fields) : base(fields)
+        {
+        }
     }
 
     internal class IntradayRecord : MinuteRecord, IIntradayRecord
@@ -326,24 +336,14 @@ namespace ddfplus.Historical.Client
         public string Symbol { get; private set; }
     }
 
-    internal class EODRecord : Record, IEODRecord
+    internal class EODRecord : BarRecord, IEODRecord
     {
         public EODRecord(Dictionary<string, string> fields) : base(fields)
         {
-            Open = ReadFloat(fields, "open");
-            High = ReadFloat(fields, "high");
-            Low = ReadFloat(fields, "low");
-            Close = ReadFloat(fields, "close");
-            Volume = ReadInt(fields, "volume");
             Symbol = fields["symbol"];
             OpenInterest = ReadInt(fields, "openinterest");
         }
 
-        public float Open { get; private set; }
-        public float High { get; private set; }
-        public float Low { get; private set; }
-        public float Close { get; private set; }
-        public int Volume { get; private set; }
         public string Symbol { get; private set; }
         public int OpenInterest { get; private set; }
     }
