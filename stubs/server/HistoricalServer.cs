@@ -54,7 +54,7 @@ namespace StandInServer
 
         private static IEnumerable<string[]> Rows(string dataFolder, string file)
         {
-            return File.ReadAllLines(Path.Combine(dataFolder, file)).Skip(1).Where(l => l.Length > 0).Select(l => l.Split(','));
+            return File.ReadAllLines(Path.Combine(dataFolder, file)).Where(l => l.Length > 0 && l[0] != '#').Skip(1).Select(l => l.Split(','));
         }
 
         private static DateTime Time(string text)
