@@ -64,8 +64,9 @@ namespace StandInServer
                     new Thread(() => Serve(link)) { IsBackground = true }.Start();
                 }
             }
-            catch (Exception e) when (e is SocketException || e is ObjectDisposedException)
+            catch (Exception e) when (e is SocketException || e is ObjectDisposedException || e is InvalidOperationException)
             {
+                // stopped
             }
         }
 
