@@ -34,13 +34,14 @@ namespace DDFPBridge
         public QuoteStream()
         {
             // StatusChange is a static event on ddfplus.Connection, so every QuoteStream instance
-            // adds its own handler to it. A single status change therefore reaches the listeners
-            // of every live instance.
+            // adds its own handler to it, and Dispose removes it. A single status change therefore
+            // reaches the listeners of every instance not yet disposed.
             ddfplus.Connection.StatusChange += new global::ddfplus.Connection.StatusChangeEventHandler(OnStatusChange);
         }
 
         public void Dispose()
         {
+            ddfplus.Connection.StatusChange -= new global::ddfplus.Connection.StatusChangeEventHandler(OnStatusChange);
          }
 
         /// <summary>

@@ -93,6 +93,10 @@ namespace DDFPBridge.Tests
 
             Recorder recorder = new Recorder();
             other.Subscribe(recorder);
+            Recorder disposed = new Recorder();
+            QuoteStream gone = new QuoteStream();
+            gone.Subscribe(disposed);
+            gone.Dispose();
             IQuoteStreamConnection connection = Open(recorder);
             connection.Symbols = "ESZ6";
             WaitFor(() => recorder.Events("Message").Length == 12);
@@ -104,6 +108,7 @@ namespace DDFPBridge.Tests
             string[] statuses = recorder.Events("Status");
             Assert.EndsWith(">Connecting", statuses[0]);
             Assert.Equal(new[] { "Status Connecting>Connected", "Status Connected>Disconnecting", "Status Disconnecting>Disconnected" }, statuses.Skip(1));
+            Assert.Empty(disposed.Events());
         }
 
         [Fact]
