@@ -10,7 +10,7 @@ namespace DDFPBridge
     public class ServerIsNullOrEmptyException : COMException
     {
         public ServerIsNullOrEmptyException()
-            : base("Server property is null or empty", unchecked((int)0x8000FFFE))
+            : base("Server property is null or empty", (int)HRESULTS.E_SERVERISNULLOREMPTY)
         {
 
         }
@@ -19,7 +19,7 @@ namespace DDFPBridge
     public class UserNameIsNullOrEmptyException : COMException
     {
         public UserNameIsNullOrEmptyException()
-            : base("UserName property is null or empty", unchecked((int)0x8000FFFD))
+            : base("UserName property is null or empty", (int)HRESULTS.E_USERNAMEISNULLOREMPTY)
         {
         }
     }
@@ -27,7 +27,7 @@ namespace DDFPBridge
     public class PasswordIsNullOrEmptyException : COMException
     {
         public PasswordIsNullOrEmptyException()
-            : base("Password property is null or empty", unchecked((int)0x8000FFFC))
+            : base("Password property is null or empty", (int)HRESULTS.E_PASSWORDISNULLOREMPTY)
         {
         }
     }
@@ -35,7 +35,7 @@ namespace DDFPBridge
     public class SymbolIsNullOrEmptyException : COMException
     {
         public SymbolIsNullOrEmptyException()
-            : base("Symbol property is null or empty", unchecked((int)0x8000FFFB))
+            : base("Symbol property is null or empty", (int)HRESULTS.E_SYMBOLISNULLOREMPTY)
         {
         }
 
