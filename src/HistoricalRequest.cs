@@ -68,8 +68,7 @@ namespace DDFPBridge
             {
                 // Every Period not matched above, such as WEEKLY with value 3, is cast to EODData
                 // here, so the PERIOD numbers 0 to 8 decide which end-of-day request is made.
-                EODData p = (EODData)Period;
-                request = new EODRequest(p);
+                request = new EODRequest((EODData)Period);
             }
 
             // initialize specific fields
